@@ -229,7 +229,7 @@ public class login : MonoBehaviour
             // Entry 1 additionally loads scene 10 on top. Any other value changes nothing.
             case 1:
                 // to debug offline
-                pcloud.endpoint = "http://192.168.1.111/p_/_pxyz2.php";
+                pcloud.endpoint = PlayerPrefs.GetString("debugendpoint", "http://192.168.1.111/p_/_pxyz2.php");
                 UnityEngine.SceneManagement.SceneManager.LoadScene(10, LoadSceneMode.Additive);
                 break;
 

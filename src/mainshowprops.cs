@@ -555,7 +555,7 @@ public class mainshowprops : MonoBehaviour
                             string mess = "";
                             // The encrypted "USEROK*owner*showid*userid" token becomes the r
                             // parameter of the confirmation link.
-                            cloud.CryptString("USEROK*" + owner.ToString() + "*" + theshow.id.ToString() + "*" + cloud.p_users[pos].id.ToString(), ref mess, 0);
+                            cloud.CryptString("USEROK*" + theshow.owner.ToString() + "*" + theshow.id.ToString() + "*" + cloud.p_users[pos].id.ToString(), ref mess, 0);
                             thelist = thelist + "Envoi à " + cloud.p_users[pos].firstname + " " + cloud.p_users[pos].lastname + ".\n";
                             smstobesent.Add("Bonjour " + cloud.p_users[pos].firstname + "\nMerci de ne pas répondre à ces SMS qui contiennent un lien de confirmation...\n");
                             // The show's room must be in cloud.p_rooms, otherwise the position
