@@ -199,6 +199,8 @@ public class mainpeople : MonoBehaviour {
 	public void onpropcancel() {
 		userprop.GetComponent<userprops> ().OnOk -= onpropok;   
 		userprop.GetComponent<userprops> ().OnCancel -= onpropcancel;   
+		// clone gave the listed user a new pw in place: reloading the list brings the old one back.
+		refresh ();
 	}
 
 	/// <summary>

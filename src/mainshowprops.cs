@@ -51,7 +51,7 @@ public class mainshowprops : MonoBehaviour
     
     public void ontvaschange(string tvas)
     {
-        pl.publishprices(theshow.prices, tvas);
+        pl.publishprices(pl.getuis(), tvas);
     }
     
 
@@ -310,10 +310,13 @@ public class mainshowprops : MonoBehaviour
     {
         cloud.OnError2 -= lockerr;
         cloud.OnSuccess2 -= lockok;
-        // An error starting with "*NO2" abandons editing as if Cancel were pressed.
+        // An error starting with "*NO2" abandons editing as if Cancel were pressed, without the
+        // unlock: the lock is another login's now.
         if ((s.Length >= 4) && (s.Substring(0, 4) == "*NO2"))
         {
-            oncancel();
+            if (OnCancel != null)
+                OnCancel();
+            pleasequitcancel = 1;
         }
         Debug.LogError("lock error:" + s);
     }

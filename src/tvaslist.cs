@@ -55,6 +55,9 @@ public class tvaslist : MonoBehaviour
 
             saves=string.Join(';',sa);
             publishtvas(saves);
+
+            if(OnTvasChange!=null)
+                OnTvasChange(saves);
         }
     }
 

@@ -283,15 +283,20 @@ namespace UnityEngine
             foreach (var (index, mode) in loads) loadnow(index, mode);
         }
 
-        /// <summary>Runs frames until no web request has been in flight for a few frames, or the time is up.</summary>
+        /// <summary>Runs frames until no web request has been sent or in flight for a few frames, or the time is up.</summary>
         public static void settle(int maxms = 5000)
         {
             var end = Environment.TickCount64 + maxms;
-            int quiet = 0;
+            int quiet = 0, sent = UnityWebRequest.sent;
             while (quiet < 5 && Environment.TickCount64 < end)
             {
                 frame();
-                if (UnityWebRequest.inflight > 0 || toload.Count > 0) { quiet = 0; System.Threading.Thread.Sleep(2); }
+                if (UnityWebRequest.inflight > 0 || toload.Count > 0 || sent != UnityWebRequest.sent)
+                {
+                    quiet = 0;
+                    sent = UnityWebRequest.sent;
+                    System.Threading.Thread.Sleep(2);
+                }
                 else quiet++;
             }
         }

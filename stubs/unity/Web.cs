@@ -36,6 +36,8 @@ namespace UnityEngine.Networking
         static int sending;
         /// <summary>Requests sent and not yet answered: the player waits for this to fall to zero.</summary>
         public static int inflight => Volatile.Read(ref sending);
+        /// <summary>Requests sent so far: one may be sent and answered within a frame.</summary>
+        public static int sent { get; private set; }
 
         readonly string url;
         readonly WWWForm form;
@@ -50,6 +52,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             Interlocked.Increment(ref sending);
+            sent++;
             return new UnityWebRequestAsyncOperation { task = send() };
         }
 
