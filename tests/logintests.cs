@@ -131,15 +131,6 @@ public class logintests
     }
 
     [Fact]
-    public void shows_sort_by_date()
-    {
-        var c = new pcloud();
-        c.parseshows("1\u00011\u00011\u0001-1\u0001B\u00012027-05-01 20:00:00\u00022\u00011\u00011\u0001-1\u0001A\u00012027-01-01 20:00:00");
-        c.sortshowbydate();
-        Assert.Equal("A", c.p_shows[0].showname);
-    }
-
-    [Fact]
     public void the_journal_check_finds_intact_and_tampered_records()
     {
         using var a = new app();

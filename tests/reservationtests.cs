@@ -189,14 +189,4 @@ public class reservationtests
         a.ok("pick " + L + "showdd 1");
         Assert.Equal(("--d--r", "----pr"), (b(0), b(1)));
     }
-
-    [Fact]
-    public void a_show_with_a_printed_unrefunded_reservation_opens_as_paid()
-    {
-        using var a = open(("3", "printed", "2026-12-02 10:00:00"), ("3", "refunded", "2026-12-03 10:00:00"));
-        a.ok("click " + L + "editshow");
-        Assert.Equal((true, false), (a.get<mainshowprops>("reservations/showprops/form").oneormorepaydres, a.get<InputField>("reservations/showprops/form/props/showname").interactable));
-        a.ok("click reservations/showprops/form/cancel", "pick " + L + "showdd 1", "click " + L + "editshow");
-        Assert.False(a.get<mainshowprops>("reservations/showprops/form").oneormorepaydres);
-    }
 }

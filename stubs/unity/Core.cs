@@ -29,7 +29,6 @@ namespace UnityEngine
         public override string ToString() => name;
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.instantiate(original, parent);
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.instantiate(original, null);
         public static void Destroy(Object o) { if (o) Engine.todestroy.Add(o); }
         public static void DontDestroyOnLoad(Object o) { if (o is Component c) o = c.gameObject; if (o is GameObject g) g.keep = true; }
     }
@@ -41,7 +40,6 @@ namespace UnityEngine
         internal bool active = true;
         public string tag = "Untagged";
         public Transform transform { get; }
-        public GameObject gameObject => this;
 
         public GameObject(string name = "GameObject")
         {
@@ -95,7 +93,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
@@ -106,7 +103,6 @@ namespace UnityEngine
         internal bool on = true;
         internal bool awoken, started, live;
         public bool enabled { get => on; set { on = value; if (gameObject != null) Engine.sync(gameObject); } }
-        public bool isActiveAndEnabled => live;
     }
 
     public class MonoBehaviour : Behaviour
@@ -143,7 +139,6 @@ namespace UnityEngine
             l.Remove(this);
             l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
         }
-        public int GetSiblingIndex() => parentt is null ? 0 : parentt.children.IndexOf(this);
         public void Rotate(Vector3 e) => eulerAngles = new Vector3((eulerAngles.x + e.x) % 360, (eulerAngles.y + e.y) % 360, (eulerAngles.z + e.z) % 360);
     }
 
@@ -184,7 +179,6 @@ namespace UnityEngine
 
         public static readonly Dictionary<int, Action> builders = new Dictionary<int, Action>();
         public static readonly List<Exception> exceptions = new List<Exception>();
-        public static int frameCount;
         public static IReadOnlyList<GameObject> rootobjects => roots;
 
         public static IEnumerable<GameObject> all()
@@ -264,7 +258,6 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, then deferred destroys and scene loads.</summary>
         public static void frame()
         {
-            frameCount++;
             Input.nextframe();
             UI.InputBase.nextframe();
             foreach (var b in behaviours()) if (b.live && !b.started) { b.started = true; call(b, "Start"); }

@@ -30,7 +30,6 @@ namespace UnityEngine
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public static Color white => new Color(1, 1, 1);
         public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
     }
 
@@ -82,12 +81,12 @@ namespace UnityEngine
 
     public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4 }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
 
     public static class Screen
     {
         public static int width = 1280, height = 800;
-        public static int sleepTimeout = SleepTimeout.SystemSetting;
+        public static int sleepTimeout;
         public static ScreenOrientation orientation => height > width ? ScreenOrientation.Portrait : ScreenOrientation.LandscapeLeft;
     }
 

@@ -12,9 +12,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal List<Delegate> calls = new List<Delegate>();
-        public void RemoveAllListeners() => calls.Clear();
         protected void add(Delegate d) => calls.Add(d);
-        protected void remove(Delegate d) => calls.Remove(d);
 
         /// <summary>A copy whose listeners on cloned objects call the clones, as Instantiate does.</summary>
         internal UnityEventBase copy(Func<object, object> map)
@@ -28,7 +26,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => add(call);
-        public void RemoveListener(UnityAction call) => remove(call);
         public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
     }
 
@@ -37,7 +34,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => add(call);
         /// <summary>A listener that takes no argument, as a scene wires a method without parameter.</summary>
         public void AddListener(UnityAction call) => add(call);
-        public void RemoveListener(UnityAction<T0> call) => remove(call);
         public void Invoke(T0 arg0)
         {
             foreach (var c in calls.ToArray())
@@ -63,7 +59,7 @@ namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
     {
-        public Color color = Color.white;
+        public Color color = new Color(1, 1, 1);
     }
 
     public class TextGraphic : Graphic
