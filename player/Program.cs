@@ -1,6 +1,8 @@
 // The start: sets the prefs given with --pref key=value, registers the scenes, loads scene 0 and reads a person's
 // commands from standard input, one a line (show, type, click, pick, tick, focus, key, screen, wait, quit).
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -14,9 +16,13 @@ public static class Program
         scenes.register();
         SceneManager.LoadScene(0);
         Engine.settle();
-        string line;
-        while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+        // Standard input is read on its own thread, so frames go on (about every 20 ms) while the person types nothing.
+        var lines = new BlockingCollection<string>();
+        new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+        while (!lines.IsCompleted)
         {
+            if (!lines.TryTake(out var line, 20)) { Engine.frame(); continue; }
+            if (line.Trim() == "quit") break;
             Console.WriteLine("> " + line);
             var answer = commands.run(line);
             if (answer != "") Console.WriteLine(answer);

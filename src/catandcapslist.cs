@@ -39,6 +39,7 @@ public class catandcapslist : MonoBehaviour
     /// </summary>
     public void onadd()
     {
+        saves = getuis();
         if (saves == "")
         {
             saves = ":0";
@@ -54,7 +55,7 @@ public class catandcapslist : MonoBehaviour
     /// </summary>
     public void delete(int pos)
     {
-        var ss = saves.Split(';');
+        var ss = getuis().Split(';');
         if (ss.Length > pos)
         {
             var l = ss.ToList();
@@ -84,17 +85,17 @@ public class catandcapslist : MonoBehaviour
         {
             return;
         }
+        int row = 0;
         for (int i = 0; i < ss.Length; i++)
         {
             var smini = ss[i].Split(':');
-            // Entries without ':' get no row but keep their index, so pos still matches the
-            // position in saves.
+            // Entries without ':' get no row, so pos is the row's index in getuis.
             if (smini.Length >= 2)
             {
                 var itemobj = Instantiate(itemmodel, itemsparent.transform);
                 itemobj.SetActive(true);
                 var irf = itemobj.GetComponentInChildren<catandcapitemref>();
-                irf.pos = i;
+                irf.pos = row++;
                 irf.ifname.text = smini[0];
                 irf.ifcapacity.text = smini[1];
             }

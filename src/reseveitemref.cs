@@ -39,8 +39,8 @@ public class reseveitemref : MonoBehaviour
     {
         uint num = 0;
         uint.TryParse(ifnumber.text, out num);
-        // Out-of-range input is replaced by maxnumber, and the total is not updated in this call.
-        if (num >= maxnumber)
+        // Input above maxnumber is replaced by maxnumber, and that change computes the total.
+        if (num > maxnumber)
         {
             ifnumber.text = maxnumber.ToString();
         }

@@ -4,7 +4,7 @@
  * toggles. Toggles are looked up by index in the order GetComponentsInChildren returns them, so
  * the order of the children in the hierarchy decides what each toggle means. In the booking and
  * show groups, one higher code turns on several toggles when loading, but only the highest ticked
- * level is written when saving.
+ * level (XRESA, SRESA, RRESA, ARESA) is written when saving.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -84,7 +84,7 @@ public class status : MonoBehaviour
     /// Writes ALL alone for toggle 0. Otherwise it writes at most one booking code and one show
     /// code, chosen by priority, then the statistics codes, then every ticked role. With toggles 1,
     /// 2 and 3 ticked, only SRESA is written, and refresh expands it back to those three. With only
-    /// toggles 1 and 3 ticked, the toggle 3 branch wins and ARESA is written.
+    /// toggles 1 and 3 ticked, RRESA is written, and refresh expands it back to those two.
     /// </summary>
     public string getui()
     {
@@ -98,7 +98,7 @@ public class status : MonoBehaviour
         }
         else
         {
-            // Booking toggles are checked in the order 4, 2, 3, 1, and the first ticked one gives
+            // Booking toggles are checked in the order 4, 2, 1, 3, and the first ticked one gives
             // the single booking code.
             if(toggles[4].isOn)
             {
@@ -110,15 +110,15 @@ public class status : MonoBehaviour
                 if(ret != "") ret += ";";
                 ret += "SRESA";
             }
-            else if(toggles[3].isOn)
-            {
-                if(ret != "") ret += ";";
-                ret += "ARESA";
-            }
             else if(toggles[1].isOn)
             {
                 if(ret != "") ret += ";";
                 ret += "RRESA";
+            }
+            else if(toggles[3].isOn)
+            {
+                if(ret != "") ret += ";";
+                ret += "ARESA";
             }
 
             if(toggles[6].isOn)

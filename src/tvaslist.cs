@@ -41,6 +41,9 @@ public class tvaslist : MonoBehaviour
         else
             saves+=";0";
         publishtvas(saves);
+
+        if(OnTvasChange!=null)
+            OnTvasChange(saves);
     }
     
     public void delete(int pos)

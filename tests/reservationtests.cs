@@ -175,7 +175,7 @@ public class reservationtests
         a.ok("type " + qty(0) + "number 97", "click " + qty(0) + "plus", "click " + qty(0) + "plus");
         Assert.Equal(("98", "1960€"), (num(a, 0), tx(a, qty(0) + "total")));
         a.ok("type " + qty(0) + "number 150");
-        Assert.Equal(("99", "Contenu: 1980€ (99 éléments)"), (num(a, 0), tx(a, R + "total")));
+        Assert.Equal(("99", "1980€", "Contenu: 1980€ (99 éléments)"), (num(a, 0), tx(a, qty(0) + "total"), tx(a, R + "total")));
         a.ok("type " + qty(1) + "number abc", "click " + qty(1) + "plus");
         Assert.Equal("1", num(a, 1));
     }

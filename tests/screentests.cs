@@ -190,7 +190,7 @@ public class screentests
             st.refresh(codes);
             Assert.Equal((codes, b), (codes, bits(st)));
         }
-        foreach (var (b, codes) in new[] { ("0111000000000", "SRESA"), ("0101000000000", "ARESA"), ("0100000000000", "RRESA"), ("0110100000000", "XRESA"),
+        foreach (var (b, codes) in new[] { ("0111000000000", "SRESA"), ("0101000000000", "RRESA"), ("0100000000000", "RRESA"), ("0110100000000", "XRESA"),
             ("1111111111101", "ALL;ACTOR;REGIS;DIRECTOR"), ("0000011000000", "XSHOW"), ("0001010110010", "ARESA;ASHOW;STATS;STATS2;AUTHOR"), ("0000000000000", "") })
         {
             var t = st.GetComponentsInChildren<Toggle>();

@@ -149,8 +149,10 @@ public class showtests
         using var a = open("editshow", 1);
         var (tl, pl, n) = (a.get<tvaslist>(F + "tvas"), a.get<priceslist>(F + "prices"), 0);
         tl.OnTvasChange += _ => n++;
-        a.ok($"click {F}tvas/add", $"type {row("prices")}price 16", $"type {row("tvas", 1)}rate 20", $"type {row("tvas", 1)}rate 20");
-        Assert.Equal(("5.5;20", 1), (tl.saves, n));
+        a.ok($"click {F}tvas/add");
+        Assert.Equal(("5.5|0", 1), (opts(a, row("prices") + "tva"), n));
+        a.ok($"type {row("prices")}price 16", $"type {row("tvas", 1)}rate 20", $"type {row("tvas", 1)}rate 20");
+        Assert.Equal(("5.5;20", 2), (tl.saves, n));
         Assert.Equal("5.5|20", opts(a, row("prices") + "tva"));
         Assert.Equal("Plein tarif:16:0;Enfant:8:0", pl.getuis());
         a.ok($"pick {row("prices")}tva 1", $"click {row("tvas")}delete");
@@ -159,17 +161,17 @@ public class showtests
     }
 
     [Fact]
-    public void categories_skip_bad_entries_and_delete_by_position()
+    public void categories_skip_bad_entries_and_add_or_delete_keeping_typed_rows()
     {
         using var a = open("editshow", 1);
         var c = a.get<catandcapslist>(F + "categories");
         c.publish("A:10;bad;B:5");
         Engine.settle();
         Assert.Equal(("A:10;B:5", 120f), (c.getuis(), c.contentrc.sizeDelta.y));
-        a.ok($"click {row("categories", 1)}delete", $"click {F}categories/add");
+        a.ok($"type {row("categories")}capacity 150", $"click {row("categories", 1)}delete", $"click {F}categories/add");
         c.delete(9);
         c.publish(null);
-        Assert.Equal("A:10;:0", c.getuis());
+        Assert.Equal("A:150;:0", c.getuis());
     }
 
     [Fact]
