@@ -118,14 +118,15 @@ public class login : MonoBehaviour
         {
             cloud.OnError += onloginerror;
             cloud.OnSuccess += onloginsuccess;
-            waitpanel.SetActive(true);
             // A negative result means no reply events are expected here, so the handlers are
-            // removed at once.
+            // removed at once, and the wait panel is shown only for a request sent.
             if (cloud.logmein(id.text, password.text) < 0)
             {
                 cloud.OnError -= onloginerror;
                 cloud.OnSuccess -= onloginsuccess;
             }
+            else
+                waitpanel.SetActive(true);
         }
     }
 

@@ -165,8 +165,7 @@ public class mainshowprops : MonoBehaviour
     }
     public void oncancel()
     {
-        if (OnCancel != null)
-            OnCancel();
+        // OnCancel is raised by Update once the screen closes.
         if (iscreating)
             pleasequitcancel = 1;
         else
@@ -314,8 +313,6 @@ public class mainshowprops : MonoBehaviour
         // unlock: the lock is another login's now.
         if ((s.Length >= 4) && (s.Substring(0, 4) == "*NO2"))
         {
-            if (OnCancel != null)
-                OnCancel();
             pleasequitcancel = 1;
         }
         Debug.LogError("lock error:" + s);
@@ -528,9 +525,9 @@ public class mainshowprops : MonoBehaviour
             dlg.okbox("Vous devez valider les modifications effectuées dans la liste des équipiers avant de pouvoir faire ceci");
             return;
         }
-        // Entries are ';'-separated. Each has at least five ':'-separated fields: id, ?, ?, role,
-        // confirmed.
-        string[] peoples = theshow.peoples.Split(';');
+        // Entries are ';'-separated; empty ones (an empty team) are skipped. Each has at least five
+        // ':'-separated fields: id, ?, ?, role, confirmed.
+        string[] peoples = theshow.peoples.Split(';', StringSplitOptions.RemoveEmptyEntries);
         
         string thelist = "";
         int i;

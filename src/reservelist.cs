@@ -611,8 +611,7 @@ public class reservelist : MonoBehaviour
     }
 
     /// <summary>
-    /// mainshowprops hides its parent and shows the list (its reservationsobj) itself. OnCancel can
-    /// come twice for one cancel; the first call removes both handlers.
+    /// mainshowprops hides its parent and shows the list (its reservationsobj) itself.
     /// </summary>
     public void onshowpropscancel()
     {

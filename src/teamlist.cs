@@ -78,9 +78,9 @@ public class teamlist : MonoBehaviour
             }
         }
         Debug.Log(pirs.ddfunction.value);
-        // A value of -1, set while rows are rebuilt, becomes 0, so the caption shows the first
-        // role offered.
-        if(pirs.ddfunction.value < 0) pirs.ddfunction.value = 0;
+        // A value of -1, set while rows are rebuilt, or past the roles of the user now chosen,
+        // becomes 0, so the caption shows the first role offered.
+        if(pirs.ddfunction.value < 0 || pirs.ddfunction.value >= pirs.ddfunction.options.Count) pirs.ddfunction.value = 0;
         pirs.ddfunction.captionText.text = pirs.ddfunction.options[pirs.ddfunction.value].text;
     }
 

@@ -287,6 +287,8 @@ public class tools : MonoBehaviour
                         }
                     }
                 }
+                // One reservation a frame, so a click on stop is seen.
+                yield return null;
             }
 
             results.text+="\n"+(cloud.p_reserves.Count).ToString()+" élément analysés, "+s.ToString()+" doublons de réservations trouvés";

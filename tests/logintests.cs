@@ -80,7 +80,7 @@ public class logintests
         Assert.Equal(-1, c.getusers());
         Assert.Equal(0, c.lockashow(1, 1, 1));
         Engine.settle();
-        Assert.StartsWith("err *NO1", got[0]);
+        Assert.Contains(got, g => g.StartsWith("err *NO1"));
         Assert.Contains("ok2 OK", got);
         pcloud.endpoint = "http://127.0.0.1:" + app.freeport() + "/p_/_pxyz2.php";
         Assert.Equal(0, c.getglobal("x"));

@@ -105,6 +105,11 @@ public class misctests
         Assert.Equal((true, false), (a.shown("tools/doit"), a.shown("tools/stop")));
         doit(a);
         Assert.Contains("confirmée", res(a));
+        a.ok("pick tools/type 1");
+        a.get<Button>("tools/doit").onClick.Invoke();
+        until(() => res(a).Contains("Doublon trouvé"));
+        a.ok("click tools/stop");
+        Assert.StartsWith("<color=#ff0000ff>Stoppé par l'utilisateur", res(a));
     }
 
     [Fact]

@@ -88,9 +88,11 @@ public class showtests
     public void a_lock_lost_to_another_login_cancels_the_editor_back_to_the_list()
     {
         using var a = open("editshow", 1);
+        int n = 0;
+        a.get<mainshowprops>(F[..^1]).OnCancel += () => n++;
         Assert.Equal(("OK", "OK"), (post(a, "unlockshow", 1), post(a, "lockshow", 2)));
         a.ok("wait 9");
-        Assert.Equal((true, false), (a.shown("reservations/list"), a.shown(F[..^1])));
+        Assert.Equal((true, false, 1), (a.shown("reservations/list"), a.shown(F[..^1]), n));
     }
 
     [Fact]
@@ -111,6 +113,8 @@ public class showtests
         File.WriteAllText(a.srv.datafile, a.data.Replace("0612345678", "06"));
         a.ok($"click {F}cancel", "click reservations/list/editshow", $"click {F}team/sendsms");
         Assert.Contains("Paul Durand ne possède pas de numéro de téléphone.\nDéjà confirmé pour Julie Bernard.\n\nRien à envoyer", a.get<Text>("reservations/dlgcanvas/ok/text").text);
+        a.ok("click reservations/dlgcanvas/ok/ok", $"click {F}cancel", "click reservations/list/addshow", $"click {F}team/sendsms");
+        Assert.Equal("Aucun équipier concerné", a.get<Text>("reservations/dlgcanvas/ok/text").text);
     }
 
     [Fact]
@@ -120,7 +124,11 @@ public class showtests
         Assert.DoesNotContain(true, new[] { P + "room", P + "company", P + "showname", P + "dt", row("prices") + "price", row("prices") + "tva", row("tvas") + "rate" }.Select(p => on(a, p)));
         Assert.True(on(a, row("prices") + "name"));
         Assert.Equal((false, false), (a.shown(row("prices") + "delete"), a.shown(row("tvas") + "delete")));
-        a.ok($"click {F}cancel", "click reservations/list/back");
+        int n = 0;
+        a.get<mainshowprops>(F[..^1]).OnCancel += () => n++;
+        a.ok($"click {F}cancel");
+        Assert.Equal(1, n);
+        a.ok("click reservations/list/back");
         File.WriteAllText(a.srv.datafile, a.data.Replace("\"refunded\": \"\"", "\"refunded\": \"2026-12-02 10:00:00\""));
         a.ok("click menu/reservations", "click reservations/list/editshow");
         Assert.Equal((true, true, true), (on(a, P + "room"), on(a, row("prices") + "price"), a.shown(row("tvas") + "delete")));
@@ -188,8 +196,11 @@ public class showtests
         a.ok($"pick {row("team")}people 1", $"tick {row("team")}ok on", $"click {row("team", 1)}delete");
         t.delete(4);
         Assert.Equal("3:4:0:Régisseur:1", t.saves);
+        t.cloud.p_users[2].status = "ACTOR;REGIS";
         t.publishpeoples("3:2:40:Régisseur:0;2:0:9:Comédien:1");
         Engine.settle();
         Assert.Equal("3:2:40:Régisseur:0;2:0:9:Comédien:1", t.getuis());
+        a.ok($"pick {row("team")}people 0");
+        Assert.Equal("2:2:40:Comédien:0;2:0:9:Comédien:1", t.saves);
     }
 }
