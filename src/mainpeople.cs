@@ -111,14 +111,14 @@ public class mainpeople : MonoBehaviour {
 			t = Instantiate (itemmodel, itemsparent.transform);
 			t.SetActive (true);
 
-			userlistref thecompagnielistref;
-			thecompagnielistref = t.GetComponentInChildren<userlistref> ();
+			userlistref theuserlistref;
+			theuserlistref = t.GetComponentInChildren<userlistref> ();
 			// An index into cloud.p_users. Edit, clone and delete rely on it after rows are
 			// re-sorted.
-			thecompagnielistref.pos = a;
-			thecompagnielistref.firstname.text = cloud.p_users [a].firstname;
-			thecompagnielistref.lastname.text = cloud.p_users [a].lastname;
-			thecompagnielistref.infos.text = cloud.p_users[a].email+" "+cloud.p_users[a].phone+" "+cloud.p_users[a].status;
+			theuserlistref.pos = a;
+			theuserlistref.firstname.text = cloud.p_users [a].firstname;
+			theuserlistref.lastname.text = cloud.p_users [a].lastname;
+			theuserlistref.infos.text = cloud.p_users[a].email+" "+cloud.p_users[a].phone+" "+cloud.p_users[a].status;
 		}
 
 		// 40 units per row. For example, 12 users give a height of 480.

@@ -40,13 +40,13 @@ public class mainplanning : MonoBehaviour
 		// Portrait uses the full canvas extent. Landscape keeps half the width in cse and fixes
 		// the height at 600. Extents of 1600×900 give cse 800×900 and a reference of 1600×600.
 		if(UnityEngine.Screen.orientation==ScreenOrientation.Portrait || UnityEngine.Screen.orientation==ScreenOrientation.PortraitUpsideDown){
-			Vector2 thendisiez=tz.getcanvasxetents (cs.gameObject.GetComponent<Canvas> ());
-			cse=new Vector2 (thendisiez.x,thendisiez.y);
+			Vector2 extents=tz.getcanvasxetents (cs.gameObject.GetComponent<Canvas> ());
+			cse=new Vector2 (extents.x,extents.y);
 			cs.referenceResolution=new Vector2(cse.x,cse.y);
 		}
 		else{
-			Vector2 thendisiez=tz.getcanvasxetents (cs.gameObject.GetComponent<Canvas> ());
-			cse=new Vector2 (thendisiez.x/2,thendisiez.y);
+			Vector2 extents=tz.getcanvasxetents (cs.gameObject.GetComponent<Canvas> ());
+			cse=new Vector2 (extents.x/2,extents.y);
 			cs.referenceResolution=new Vector2(cse.x*2,600);
 		}
 

@@ -85,18 +85,18 @@ public class reserveprops : MonoBehaviour
         uint totalnumber = 0;
         // The total is rebuilt every frame from the active item rows; unparsable quantities count
         // as zero.
-        var coucou2 = container.GetComponentsInChildren<reseveitemref>();
-        for (int i = 0; i < coucou2.Length; i++)
+        var rows = container.GetComponentsInChildren<reseveitemref>();
+        for (int i = 0; i < rows.Length; i++)
         {
-            if (coucou2[i].gameObject.activeSelf)
+            if (rows[i].gameObject.activeSelf)
             {
                 uint num = 0;
-                uint.TryParse(coucou2[i].ifnumber.text, out num);
+                uint.TryParse(rows[i].ifnumber.text, out num);
 
                 totalnumber += num;
 
                 // e.g. price 2.5 with quantity 4 adds 10.
-                totalprice += (coucou2[i].price * num);
+                totalprice += (rows[i].price * num);
             }
         }
         totalinfos.text = "Contenu: " + totalprice.ToString() + "€ (" + totalnumber.ToString() + " éléments)";
