@@ -216,8 +216,7 @@ public class login : MonoBehaviour
 
     public void onserverconnectionchange()
     {
-        int ii = servermodedd.value;
-        switch (ii)
+        switch (servermodedd.value)
         {
             // Choosing entry 0 also destroys every object tagged "ddol".
             case 0:

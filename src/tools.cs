@@ -161,8 +161,7 @@ public class tools : MonoBehaviour
             yield break;
         }
 
-        int op=type.value;
-        switch(op)
+        switch(type.value)
         {
             case 0: //intégrité des transactions
             results.text+="\nVérification du journal des transactions...";

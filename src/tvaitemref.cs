@@ -15,9 +15,7 @@ public class tvaitemref : MonoBehaviour
 
     public void onvalchange()
     {
-        string d=ifatva.text;
-
-        tl.valchange(pos,d);
+        tl.valchange(pos,ifatva.text);
     }
 
     void Start()

@@ -71,8 +71,7 @@ public class tvaslist : MonoBehaviour
         //suppression des vieilles entrées
         for(int j=itemsparent.transform.childCount-1;j>=0;j--)
         {
-            GameObject k=itemsparent.transform.GetChild(j).gameObject;
-            Destroy(k);
+            Destroy(itemsparent.transform.GetChild(j).gameObject);
         }
         
         if(s=="")
